@@ -16,7 +16,13 @@ public partial class SoftwareTrackerService : System.Web.Services.Protocols.Soap
 
     /// <remarks/>
     public SoftwareTrackerService() {
-        this.Url = "https://secure.vendor.example/api/softwaretracker.cfc";
+        string urlSetting = System.Configuration.ConfigurationManager.AppSettings["SoftwareTrackerServiceUrl"];
+        if ((urlSetting != null)) {
+            this.Url = urlSetting;
+        }
+        else {
+            this.Url = "https://secure.vendor.example/api/softwaretracker.cfc";
+        }
     }
     
     /// <remarks/>
