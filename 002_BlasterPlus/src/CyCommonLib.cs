@@ -87,9 +87,8 @@ namespace BlasterPlus
                 lsb = Int32.Parse(bitsInfo[1]);
             }
 
-            int allones = -1;
             value = value << lsb;
-            return (value) & (allones >> (32 - msb));
+            return (value) & MakeMask(bits);
         }
 
         /// <summary>

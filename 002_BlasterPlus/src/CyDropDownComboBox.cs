@@ -314,7 +314,7 @@ namespace BlasterPlus
                 }
                 if (m_entryType == EntryType.Decimal)
                 {
-                    this.SelectedValue = Convert.ToString(value, 2);
+                    this.SelectedValue = value.ToString();
                     return;
                 }
                 if (m_entryType == EntryType.HexaDecimal)

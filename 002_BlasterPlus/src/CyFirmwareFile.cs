@@ -434,6 +434,18 @@ namespace BlasterPlus
         }
 
         /// <summary>
+        /// Gets the code length that parsing found: the section bytes of a .bin file or the data
+        /// bytes of a .hex file; 0 or less when the file failed its checks.
+        /// </summary>
+        public int ExecutableCodeLength
+        {
+            get
+            {
+                return m_executableCodeLength;
+            }
+        }
+
+        /// <summary>
         /// Gets information of CyFirmwareFile.
         /// </summary>
         public int[] Information

@@ -35,8 +35,8 @@ namespace BlasterPlus
         public const int SUCCESS = 1;
         public const int FAIL = 0;
         /// <summary>
-        /// The two invalid-format codes are returned the other way round: a bad D4 image gives
-        /// INVALID_B0_FORMAT and a bad B0 image gives INVALID_D4_FORMAT.
+        /// A bad B0 (firmware) image gives INVALID_B0_FORMAT and a bad D4 (configuration) image
+        /// gives INVALID_D4_FORMAT.
         /// </summary>
         public const int INVALID_B0_FORMAT = -1;
         public const int INVALID_D4_FORMAT = -2;
@@ -382,7 +382,7 @@ namespace BlasterPlus
             if (d4image[3] != CONFIG)
             {
                 // This is not right image.
-                return INVALID_B0_FORMAT;
+                return INVALID_D4_FORMAT;
             }
 
             // Download the image.
@@ -400,7 +400,7 @@ namespace BlasterPlus
             if (b0image[3] != FIRMWARE)
             {
                 // This is not right image.
-                return INVALID_D4_FORMAT;
+                return INVALID_B0_FORMAT;
             }
 
             // Download the image.
@@ -423,13 +423,13 @@ namespace BlasterPlus
             if (b0image[3] != FIRMWARE)
             {
                 // This is not right image.
-                return INVALID_D4_FORMAT;
+                return INVALID_B0_FORMAT;
             }
 
             if (d4image[3] != CONFIG)
             {
                 // This is not right image.
-                return INVALID_B0_FORMAT;
+                return INVALID_D4_FORMAT;
             }
 
             // The low two bits of the I2C configuration go into bits 5:4 of B0 byte 2; e.g. a

@@ -136,6 +136,9 @@ namespace BlasterPlus
         {
             // Length is set before DataEntryType, so the mask is built again with the final type.
             // Until then m_entryType still holds its default, Binary.
+            // Mono's Text, read while TextChanged runs, still holds the prompt character of each
+            // empty position; blanks there parse as trailing white space in DataValue.
+            this.PromptChar = ' ';
             this.Length = length;
             this.DataEntryType = entryType;
             this.Width = 50;

@@ -93,6 +93,17 @@ namespace BlasterPlus
             m_eepromPanel.Alignment = ToolStripItemAlignment.Right;
             m_eepromPanel.ForeColor = System.Drawing.Color.Blue;
 
+            // Add SS hub level panel
+            uiControlLabel = new ToolStripStatusLabel("SS Hub Level:");
+            m_status.Items.Add(uiControlLabel);
+            uiControlLabel.Alignment = ToolStripItemAlignment.Right;
+            uiControlLabel.BorderSides = ToolStripStatusLabelBorderSides.Left;
+            uiControlLabel.BorderStyle = Border3DStyle.Flat;
+            m_ssHubLevel = new ToolStripStatusLabel();
+            m_status.Items.Add(m_ssHubLevel);
+            m_ssHubLevel.Alignment = ToolStripItemAlignment.Right;
+            m_ssHubLevel.ForeColor = System.Drawing.Color.Blue;
+
             // The Show* calls run last because each writes to a panel field that must already be
             // assigned. Each one also logs its initial value.
             ShowStatusMessage("Operation Successful...");
@@ -299,8 +310,6 @@ namespace BlasterPlus
         public void ShowSSHubLevel(string hubLevel)
         {
             MakeLogEntry("STATUS SS Hub Level:", hubLevel);
-            // m_ssHubLevel is never assigned in the constructor, so this field is null unless it
-            // is set elsewhere.
             m_ssHubLevel.Text = hubLevel;
             Application.DoEvents();
         }
