@@ -163,7 +163,7 @@ namespace BlasterPlus
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(960, 460);
+            this.ClientSize = new System.Drawing.Size(1000, 460);
             this.Controls.Add(this.m_configurationGroup);
             this.Controls.Add(this.m_deviceGroup);
             this.Controls.Add(this.m_statusStrip);
