@@ -134,11 +134,11 @@ namespace BlasterPlus
 
         private void Initialize(int length, EntryType entryType)
         {
-            // Length is set before DataEntryType, so the mask is built again with the final type.
-            // Until then m_entryType still holds its default, Binary.
             // Mono's Text, read while TextChanged runs, still holds the prompt character of each
             // empty position; blanks there parse as trailing white space in DataValue.
             this.PromptChar = ' ';
+            // Length is set before DataEntryType, so the mask is built again with the final type.
+            // Until then m_entryType still holds its default, Binary.
             this.Length = length;
             this.DataEntryType = entryType;
             this.Width = 50;
