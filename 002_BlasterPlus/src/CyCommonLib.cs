@@ -142,8 +142,8 @@ namespace BlasterPlus
             }
             int mask = MakeMask(bits);
             // Masking comes before the shift so bits above msb are cleared and the result starts
-            // at bit 0.
-            return (value & mask) >> lsb;
+            // at bit 0; the shift is unsigned, so a field with bit 31 reads as positive.
+            return (int)((uint)(value & mask) >> lsb);
         }
     }
 }

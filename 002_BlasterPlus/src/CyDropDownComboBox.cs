@@ -72,6 +72,18 @@ namespace BlasterPlus
             this.Padding = new Padding(0);
             this.KeyDown += new KeyEventHandler(CyDropDownComboBox_KeyDown);
             this.KeyPress += new KeyPressEventHandler(CyDropDownComboBox_KeyPress);
+            this.SelectedIndexChanged += new EventHandler(CyDropDownComboBox_SelectedIndexChanged);
+        }
+
+        /// <summary>
+        /// Tells DataValueChanged's subscribers of each new selection.
+        /// </summary>
+        private void CyDropDownComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (DataValueChangedEvent != null)
+            {
+                DataValueChangedEvent(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>
@@ -182,7 +194,7 @@ namespace BlasterPlus
         {
             // Navigation keys go through unchanged, so the list can still be browsed once the text
             // is full.
-            if (e.KeyCode == Keys.Next || e.KeyCode == Keys.Next || e.KeyCode == Keys.Up ||
+            if (e.KeyCode == Keys.Prior || e.KeyCode == Keys.Next || e.KeyCode == Keys.Up ||
                 e.KeyCode == Keys.Down || e.KeyCode == Keys.Home || e.KeyCode == Keys.End)
             {
                 return;
@@ -200,11 +212,11 @@ namespace BlasterPlus
                 keyLength = m_length + 1;
             }
 
-            // KeyValue holds key codes, so letters come in as 65-90 whatever the case; the 97-122
-            // range is matched by numeric-keypad codes instead.
+            // KeyValue holds key codes, so letters come in as 65-90 whatever the case; in the 97-122
+            // range, 97-105 are number-pad digits 1-9, which count as the digits they type.
             if ((((e.KeyValue >= 48) && (e.KeyValue <= 57)) ||
                  ((e.KeyValue >= 65) && (e.KeyValue <= 90)) ||
-                 ((e.KeyValue > 97) && (e.KeyValue <= 122))))
+                 ((e.KeyValue >= 97) && (e.KeyValue <= 122))))
             {
                 
                 // Once the text reaches keyLength, further characters are blocked before the type
@@ -218,7 +230,7 @@ namespace BlasterPlus
                 //Sequence to do the data entry validation based upon entry type is applied     
                 if (DataEntryType == EntryType.Binary)
                 {
-                    if ((e.KeyValue == 48) || (e.KeyValue == 49))
+                    if ((e.KeyValue == 48) || (e.KeyValue == 49) || (e.KeyCode == Keys.NumPad1))
                     {
                         e.SuppressKeyPress = false;
                     }
@@ -233,7 +245,7 @@ namespace BlasterPlus
                     string strTemp = "0123456789";
                     // Contains(char) here resolves to the LINQ extension on the string's
                     // characters.
-                    if (strTemp.Contains((char)e.KeyValue))
+                    if (strTemp.Contains((char)e.KeyValue) || ((e.KeyCode >= Keys.NumPad0) && (e.KeyCode <= Keys.NumPad9)))
                     {
                         e.SuppressKeyPress = false;
                     }
@@ -246,7 +258,7 @@ namespace BlasterPlus
                 if (DataEntryType == EntryType.HexaDecimal)
                 {
                     string strTemp = "0123456789ABCDEFabcdef";
-                    if (strTemp.Contains((char)e.KeyValue))
+                    if (strTemp.Contains((char)e.KeyValue) || ((e.KeyCode >= Keys.NumPad0) && (e.KeyCode <= Keys.NumPad9)))
                     {
                         e.SuppressKeyPress = false;
                     }
@@ -264,6 +276,7 @@ namespace BlasterPlus
         /// <param name="e"></param>
         protected override void OnGotFocus(EventArgs e)
         {
+            base.OnGotFocus(e);
             // Selects the whole text on focus so the next entry replaces it.
             this.SelectionStart = 0;
             this.SelectionLength = this.Text.Length;
@@ -295,9 +308,8 @@ namespace BlasterPlus
                 }
                 if (s.Length > 0)
                 {
-                    // Binary text is parsed as decimal digits, so "101" gives 101, not 5.
                     if (m_entryType == EntryType.Binary)
-                        return Int32.Parse(s.Substring(0));
+                        return Convert.ToInt32(s.Substring(0), 2);
                     if (m_entryType == EntryType.Decimal)
                         return Int32.Parse(s.Substring(0));
                     if (m_entryType == EntryType.HexaDecimal)

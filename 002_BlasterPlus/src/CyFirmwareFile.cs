@@ -67,16 +67,26 @@ namespace BlasterPlus
             m_imageBuffer = new byte[MEM_SIZE];
             m_firmwareFileName = fileName;
 
-            // The extension match is case-sensitive, so ".BIN" or ".HEX" is parsed by neither
-            // branch and the code length stays 0.
-            if (m_firmwareFileName.EndsWith(".bin"))
+            // The extension match ignores case, so ".BIN" or ".HEX" is parsed too.
+            if (m_firmwareFileName.EndsWith(".bin", StringComparison.OrdinalIgnoreCase))
             {
                 m_executableCodeLength = ParseBinFile();
             }
 
-            if (m_firmwareFileName.EndsWith(".hex"))
+            if (m_firmwareFileName.EndsWith(".hex", StringComparison.OrdinalIgnoreCase))
             {
-                m_executableCodeLength = ParseHexFile();
+                try
+                {
+                    m_executableCodeLength = ParseHexFile();
+                }
+                catch (FormatException)
+                {
+                    if (m_messageManager != null)
+                    {
+                        m_messageManager.ShowStatusMessage("Invalid hex file.");
+                    }
+                    m_executableCodeLength = -1;
+                }
             }
         }
 
@@ -94,10 +104,10 @@ namespace BlasterPlus
             }
             catch (Exception)
             {
-                // A bad hex field resets the stored image length as well as yielding 0, so the
+                // A bad hex field resets the stored image length and fails the parse, so the
                 // caller sees no image.
                 m_imageLength = 0;
-                retValue = 0;
+                throw new FormatException("Invalid hex field: " + str);
             }
             return retValue;
         }
@@ -132,7 +142,7 @@ namespace BlasterPlus
 
             try
             {
-                fs = File.Open(m_firmwareFileName, FileMode.Open);
+                fs = File.Open(m_firmwareFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 if (fs.Length > MEM_SIZE)
                 {
                     fs.Close();
@@ -334,6 +344,13 @@ namespace BlasterPlus
                             return -1;
                         }
 
+                        if (row == 0)
+                        {
+                            // Data before any extended address record lies in the first 64 KB.
+                            row = 2;
+                            status = 1;
+                        }
+
                         if (status == 1)
                         {
                             m_info[row] += address;
@@ -361,9 +378,8 @@ namespace BlasterPlus
                         }
 
                         i = 0;
-                        // Adds only the first lineLength/4 bytes of the record into slot 0, e.g. 4
-                        // of a 16-byte record.
-                        while (i < (lineLength >> 2))
+                        // Adds every byte of the record into slot 0.
+                        while (i < lineLength)
                         {
                             m_info[0] += m_imageBuffer[idx];
                             ++i;
@@ -376,9 +392,8 @@ namespace BlasterPlus
                     // End of processing group
                     if (recType == 05)
                     {
-                        // i still holds the value left by the last data record's loops, so the
-                        // offset read here depends on the preceding data record.
-                        if (row + 2 >= SIGNATURE_SIZE || lineStr.Length < 11 + i * 2)
+                        // The record's four data bytes are the 32-bit start address.
+                        if (row + 2 >= SIGNATURE_SIZE || lineStr.Length < 17)
                         {
                             if (m_messageManager != null)
                             {
@@ -388,7 +403,7 @@ namespace BlasterPlus
                         }
 
                         row = row + 2;
-                        m_info[row] = HexStringToInt(lineStr.Substring(9 + i * 2, 2));
+                        m_info[row] = HexStringToInt(lineStr.Substring(9, 8));
                         ++m_info[1];
                         continue;
                     }
@@ -408,6 +423,7 @@ namespace BlasterPlus
                     return -3;
                 }
             }
+            m_imageLength = dataLength;
             return totalLength;
         }
 

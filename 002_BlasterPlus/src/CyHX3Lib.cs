@@ -353,13 +353,13 @@ namespace BlasterPlus
         {
             int tierCounts = 4;
             byte[] data = new byte[4];
-            // The result is SUCCESS even when the request fails; hubLevels then keeps its incoming
-            // value.
+            // When the request fails the result is FAIL and hubLevels keeps its incoming value.
             if (SendVendorCommand(false, VND_CMD_MMIO_ACCESS, 0x8088, 0x4001, ref tierCounts, ref data))
             {
                 hubLevels = data[0];
+                return SUCCESS;
             }
-            return SUCCESS;
+            return FAIL;
         }
 
         public int I2CMode(ref int mode)
@@ -390,7 +390,7 @@ namespace BlasterPlus
             int status = I2CWrite(ref d4image, ref length, i2cPageSize, 8, i2cConfiguration);
             DateTime end = DateTime.Now;
             if (m_messageManager != null)
-                m_messageManager.ShowStatusMessage("Downloaded completed in " + (end - start).Seconds + " seconds.");
+                m_messageManager.ShowStatusMessage("Downloaded completed in " + (int)(end - start).TotalSeconds + " seconds.");
             return status;
         }
 
@@ -408,7 +408,7 @@ namespace BlasterPlus
             int status =  I2CWrite(ref b0image, ref length, i2cPageSize, 8, i2cConfiguration);
             DateTime end = DateTime.Now;
             if (m_messageManager != null)
-                m_messageManager.ShowStatusMessage("Downloaded completed in " + (end - start).Seconds + " seconds.");
+                m_messageManager.ShowStatusMessage("Downloaded completed in " + (int)(end - start).TotalSeconds + " seconds.");
             return status;
         }
 

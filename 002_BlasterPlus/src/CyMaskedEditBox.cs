@@ -66,6 +66,7 @@ namespace BlasterPlus
         {
             Initialize(length, entryType);
             m_enableSuggestValues = false;
+            m_maxvalue = -1;
         }
 
         public CyMaskedEditBox(int length, EntryType entryType, string mask)
@@ -73,6 +74,7 @@ namespace BlasterPlus
         {
             Initialize(length, entryType);
             m_enableSuggestValues = false;
+            m_maxvalue = -1;
         }
 
         public CyMaskedEditBox()
@@ -164,6 +166,16 @@ namespace BlasterPlus
             {
                 this.DataValue = m_maxvalue;
             }
+            // A value that differs from the one recorded before the keystroke is told once, by
+            // whichever pass sees it first.
+            if (this.DataValue != m_prevval)
+            {
+                m_prevval = this.DataValue;
+                if (DataValueChangedEvent != null)
+                {
+                    DataValueChangedEvent(this, EventArgs.Empty);
+                }
+            }
         }
 
         void PrefixDataType()
@@ -183,8 +195,8 @@ namespace BlasterPlus
         void CyMaskedEditBox_KeyDown(object sender, KeyEventArgs e)
         {
             // The value is recorded before the keystroke is applied. Alphanumeric key codes are
-            // filtered per entry type, while other keys such as Back and the arrows pass through
-            // untouched.
+            // filtered per entry type, number-pad digits counting as digits, while other keys such
+            // as Back and the arrows pass through untouched.
             m_prevval = DataValue;
             if (((e.KeyValue >= 48) && (e.KeyValue <= 57))
                 || ((e.KeyValue >= 65) && (e.KeyValue <= 90))
@@ -203,7 +215,7 @@ namespace BlasterPlus
                 if ((DataEntryType == EntryType.Decimal) || (DataEntryType == EntryType.BCD))
                 {
                     string numString = "0123456789";
-                    if (numString.Contains((char)e.KeyValue))
+                    if (numString.Contains((char)e.KeyValue) || ((e.KeyCode >= Keys.NumPad0) && (e.KeyCode <= Keys.NumPad9)))
                     {
                         e.SuppressKeyPress = false;
                     }
@@ -215,7 +227,7 @@ namespace BlasterPlus
                 if (DataEntryType == EntryType.HexaDecimal)
                 {
                     string hexaString = "0123456789ABCDEFabcdef";
-                    if (hexaString.Contains((char)e.KeyValue))
+                    if (hexaString.Contains((char)e.KeyValue) || ((e.KeyCode >= Keys.NumPad0) && (e.KeyCode <= Keys.NumPad9)))
                     {
                         e.SuppressKeyPress = false;
                         return;
@@ -231,6 +243,7 @@ namespace BlasterPlus
 
         protected override void OnGotFocus(EventArgs e)
         {
+            base.OnGotFocus(e);
             if (this.Enabled)
             {
                 // Starts at 1 to skip the literal prefix character, so typing overwrites only the
@@ -271,6 +284,7 @@ namespace BlasterPlus
 
         protected override void OnLostFocus(EventArgs e)
         {
+            base.OnLostFocus(e);
             this.Select(0, m_length);
             // The popup stays visible while focus moves onto the suggest button itself, so
             // clicking it still works.
@@ -341,25 +355,25 @@ namespace BlasterPlus
             {
                 // Text includes the prefix character, so a length of 1 or less means no digits and
                 // gives 0. BCD digits are parsed as hex, so the BCD text "42" reads as 0x42 = 66.
+                // Blank digit positions are skipped, so "1 3" reads as 13.
                 if (this.Text.Trim().Length >1)
                 {
+                    string digits = this.Text.Substring(1).Replace(" ", "");
                     if (m_entryType == EntryType.Binary)
                     {
-                        // Binary text is parsed as decimal, so "101" yields one hundred one, not
-                        // five.
-                        return Int32.Parse(this.Text.Substring(1));
+                        return Convert.ToInt32(digits, 2);
                     }
                     if (m_entryType == EntryType.Decimal)
                     {
-                        return Int32.Parse(this.Text.Substring(1));
+                        return Int32.Parse(digits);
                     }
                     if (m_entryType == EntryType.HexaDecimal)
                     {
-                        return Int32.Parse(this.Text.Substring(1), System.Globalization.NumberStyles.HexNumber);
+                        return Int32.Parse(digits, System.Globalization.NumberStyles.HexNumber);
                     }
                     if(m_entryType == EntryType.BCD)
                     {
-                        return Int32.Parse(this.Text.Substring(1), System.Globalization.NumberStyles.HexNumber);
+                        return Int32.Parse(digits, System.Globalization.NumberStyles.HexNumber);
                     }
                 }
                 return 0;

@@ -32,9 +32,10 @@ namespace BlasterPlus
             string fName = "blasterlog" + rnd.Next() + ".log";
             m_logFilePath = Path.Combine(Path.GetTempPath(),fName);
 
-            // StreamWriter creates or truncates the file. It stays open and buffered for the whole
-            // session; ShowLogFile flushes it before opening it.
+            // StreamWriter creates or truncates the file. It stays open for the whole session and
+            // writes each entry through at once, so none is lost when the process ends.
             m_logFile = new StreamWriter(m_logFilePath);
+            m_logFile.AutoFlush = true;
             MakeLogEntry("INFO:", "Starting session");
 
             // Add the message status panel
@@ -253,7 +254,7 @@ namespace BlasterPlus
 
         public DialogResult ShowQuestion(string message, string title)
         {
-            return MessageBox.Show(Application.OpenForms[0], message, title, MessageBoxButtons.OK, MessageBoxIcon.Question);
+            return MessageBox.Show(Application.OpenForms[0], message, title, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
         }
 
         public DialogResult ShowQuestion(string message, string title, MessageBoxButtons buttons)
@@ -319,8 +320,7 @@ namespace BlasterPlus
         {
             m_logFile.Flush();
             // Process.Start on a .log path opens it with whatever program the shell associates
-            // with that extension. The writer stays open, so later entries are not visible until
-            // the next flush.
+            // with that extension. The writer stays open and writes later entries through at once.
             System.Diagnostics.Process.Start(m_logFilePath);
 
         }

@@ -41,9 +41,10 @@ namespace BlasterPlus
             {
                 try
                 {
-                    // Removes the control from the panel before removing it from the list, because
+                    // Removes and disposes the control before removing it from the list, because
                     // this[Count - 1] reads the list.
                     m_Host.Controls.Remove(this[Count - 1]);
+                    this[Count - 1].Dispose();
                     List.RemoveAt(Count - 1);
                 }
                 catch (ArgumentOutOfRangeException ex)

@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -26,6 +27,12 @@ namespace BlasterPlus.Tests
             Assert.Equal(30, decimalBox.DataValue);
             decimalBox.Text = "300";
             Assert.Equal(255, decimalBox.DataValue);
+            decimalBox.Text = "1 3";
+            Assert.Equal(13, decimalBox.DataValue);
+
+            CyMaskedEditBox masked = new CyMaskedEditBox(3, CyMaskedEditBox.EntryType.Decimal, "d000");
+            masked.Text = "42";
+            Assert.Equal(42, masked.DataValue);
 
             CyMaskedEditBox unlimited = new CyMaskedEditBox(3, " ", CyMaskedEditBox.EntryType.Decimal);
             unlimited.Text = "999";
@@ -34,6 +41,25 @@ namespace BlasterPlus.Tests
             CyMaskedEditBox bit = new CyMaskedEditBox(1, "0", CyMaskedEditBox.EntryType.Binary);
             bit.Text = "1";
             Assert.Equal(1, bit.DataValue);
+
+            CyMaskedEditBox bits = new CyMaskedEditBox(3, "2:0", CyMaskedEditBox.EntryType.Binary);
+            bits.Text = "101";
+            Assert.Equal(5, bits.DataValue);
+        }
+
+        [Fact]
+        public void EditBoxesTakeNumberPadDigitsAndTellOfChanges()
+        {
+            CyMaskedEditBox box = new CyMaskedEditBox(3, "7:0", CyMaskedEditBox.EntryType.Decimal);
+            KeyEventArgs key = new KeyEventArgs(Keys.NumPad5);
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { key });
+            Assert.False(key.SuppressKeyPress);
+
+            int changes = 0;
+            box.DataValueChanged += (sender, e) => changes++;
+            box.Text = "300";
+            Assert.Equal(1, changes);
+            Assert.Equal(255, box.DataValue);
         }
 
         [Fact]
@@ -50,6 +76,13 @@ namespace BlasterPlus.Tests
                 hexBox.DataValue = 10;
                 Assert.Equal(1, hexBox.SelectedIndex);
                 Assert.Equal(10, hexBox.DataValue);
+
+                CyDropDownComboBox binaryBox = DropDown(form, CyDropDownComboBox.EntryType.Binary, "10", "11");
+                int changes = 0;
+                binaryBox.DataValueChanged += (sender, e) => changes++;
+                binaryBox.DataValue = 3;
+                Assert.Equal(3, binaryBox.DataValue);
+                Assert.Equal(1, changes);
             }
         }
 

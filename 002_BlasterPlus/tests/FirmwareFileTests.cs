@@ -21,6 +21,13 @@ namespace BlasterPlus.Tests
             Assert.Equal((int)Hub.CODE_ADDRESS, good.Information[2]);
             Assert.False(good.ConfigSectionPresent);
 
+            // Another program holding the file open does not stop it loading.
+            string held = Hub.WriteFile(".bin", image);
+            using (new FileStream(held, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+            {
+                Assert.Equal(12, new CyFirmwareFile(held, null).ExecutableCodeLength);
+            }
+
             byte[] badSignature = (byte[])image.Clone();
             badSignature[1] = (byte)'X';
             CyFirmwareFile unsigned = new CyFirmwareFile(Hub.WriteFile(".bin", badSignature), null);
@@ -53,6 +60,14 @@ namespace BlasterPlus.Tests
             Assert.True(file.ConfigSectionPresent);
             Assert.Equal(0x11, file.valueAt(4));
             Assert.Equal(0xAA, file.valueAt(12));
+            // Slot 0 sums every data byte.
+            Assert.Equal(0x264 + 0x30E, file.Information[0]);
+
+            string started = ":0400000440003000\n:04300000AABBCCDD00\n:0400000540003004FF\n:00000001FF\n";
+            Assert.Equal(0x40003004, new CyFirmwareFile(Hub.WriteFile(".hex", Encoding.ASCII.GetBytes(started)), null).Information[4]);
+
+            string badDigit = ":020000042000DA\n:043C0000112G334400\n:00000001FF\n";
+            Assert.Equal(-1, new CyFirmwareFile(Hub.WriteFile(".hex", Encoding.ASCII.GetBytes(badDigit)), null).ExecutableCodeLength);
 
             CyFirmwareFile unterminated = new CyFirmwareFile(Hub.WriteFile(".hex", Encoding.ASCII.GetBytes(":020000042000DA\n")), null);
             Assert.Equal(-1, unterminated.ExecutableCodeLength);

@@ -56,6 +56,7 @@ namespace BlasterPlus.Tests
             Assert.Equal(15, CyCommonLib.MaxValue("7:4"));
             Assert.Equal(1, CyCommonLib.MaxValue("3"));
             Assert.Equal(0xA, CyCommonLib.ExtractNumber(0xA5, "7:4"));
+            Assert.Equal(0x8, CyCommonLib.ExtractNumber(unchecked((int)0x80000000), "31:28"));
             Assert.Equal(0x50, CyCommonLib.MakeNumber(5, 1, "6:4"));
             Assert.Equal(0xFFFF, CyCommonLib.MakeNumber(0xFFFF, 2, "15:0"));
             Assert.Equal(0x0F, CyCommonLib.MakeNumber(0x1F, 1, "3:0"));
