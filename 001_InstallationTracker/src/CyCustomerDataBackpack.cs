@@ -145,7 +145,7 @@ namespace Galdenia.BrileRa.InstallationTracker
                             }
                             finally
                             {
-                                if ( productKey != null ) ((IDisposable)productKey).Dispose();
+                                if ( productKey != null ) productKey.Dispose();
                             }
                         }
 

@@ -145,13 +145,13 @@ namespace Galdenia.BrileRa.InstallationTracker
 		/// <returns></returns>
 		internal static bool SetRegistryValue( Microsoft.Win32.RegistryKey registryKey, string entry, string value )
 		{
-            bool suceeded = false;
+            bool succeeded = false;
 
 			try
 			{
 				// Stored as a string value. Any failure, including a null key, returns false.
 				registryKey.SetValue( entry, value );
-                suceeded = true;
+                succeeded = true;
 			}
 			catch ( Exception ex )
 			{
@@ -164,7 +164,7 @@ namespace Galdenia.BrileRa.InstallationTracker
 				}
 			}
            
-            return suceeded;
+            return succeeded;
 		}
 	}
 }
