@@ -170,11 +170,6 @@ namespace BlasterPlus
         }
 
         /// <summary>
-        /// Local member variable for data value.
-        /// </summary>
-        private int m_dataValue;
-        
-        /// <summary>
         /// Local member variable for data entry type.
         /// </summary>
         private EntryType m_entryType;
@@ -212,11 +207,12 @@ namespace BlasterPlus
                 keyLength = m_length + 1;
             }
 
-            // KeyValue holds key codes, so letters come in as 65-90 whatever the case; in the 97-122
-            // range, 97-105 are number-pad digits 1-9, which count as the digits they type.
-            if ((((e.KeyValue >= 48) && (e.KeyValue <= 57)) ||
-                 ((e.KeyValue >= 65) && (e.KeyValue <= 90)) ||
-                 ((e.KeyValue >= 97) && (e.KeyValue <= 122))))
+            // KeyValue holds key codes, so letters come in as A-Z whatever the case; in the range
+            // NumPad1-F11, NumPad1-NumPad9 are number-pad digits 1-9, which count as the digits
+            // they type.
+            if ((((e.KeyValue >= (int)Keys.D0) && (e.KeyValue <= (int)Keys.D9)) ||
+                 ((e.KeyValue >= (int)Keys.A) && (e.KeyValue <= (int)Keys.Z)) ||
+                 ((e.KeyValue >= (int)Keys.NumPad1) && (e.KeyValue <= (int)Keys.F11))))
             {
                 
                 // Once the text reaches keyLength, further characters are blocked before the type
@@ -230,7 +226,7 @@ namespace BlasterPlus
                 //Sequence to do the data entry validation based upon entry type is applied     
                 if (DataEntryType == EntryType.Binary)
                 {
-                    if ((e.KeyValue == 48) || (e.KeyValue == 49) || (e.KeyCode == Keys.NumPad1))
+                    if ((e.KeyValue == (int)Keys.D0) || (e.KeyValue == (int)Keys.D1) || (e.KeyCode == Keys.NumPad1))
                     {
                         e.SuppressKeyPress = false;
                     }
@@ -304,16 +300,16 @@ namespace BlasterPlus
                 if (item != null)
                 {
                     // Items are expected to be CyComboBoxItem; any other selection reads as 0.
-                    s = item.Value.ToString();
+                    s = item.Value;
                 }
                 if (s.Length > 0)
                 {
                     if (m_entryType == EntryType.Binary)
-                        return Convert.ToInt32(s.Substring(0), 2);
+                        return Convert.ToInt32(s, 2);
                     if (m_entryType == EntryType.Decimal)
-                        return Int32.Parse(s.Substring(0));
+                        return Int32.Parse(s);
                     if (m_entryType == EntryType.HexaDecimal)
-                        return Int32.Parse(s.Substring(0), System.Globalization.NumberStyles.HexNumber);
+                        return Int32.Parse(s, System.Globalization.NumberStyles.HexNumber);
                 }
                 return 0;
             }

@@ -198,9 +198,9 @@ namespace BlasterPlus
             // filtered per entry type, number-pad digits counting as digits, while other keys such
             // as Back and the arrows pass through untouched.
             m_prevval = DataValue;
-            if (((e.KeyValue >= 48) && (e.KeyValue <= 57))
-                || ((e.KeyValue >= 65) && (e.KeyValue <= 90))
-                || ((e.KeyValue > 97) && (e.KeyValue <= 122))
+            if (((e.KeyValue >= (int)Keys.D0) && (e.KeyValue <= (int)Keys.D9))
+                || ((e.KeyValue >= (int)Keys.A) && (e.KeyValue <= (int)Keys.Z))
+                || ((e.KeyValue > (int)Keys.NumPad1) && (e.KeyValue <= (int)Keys.F11))
                 )
             {
                 if (DataEntryType == EntryType.Binary)
@@ -307,10 +307,6 @@ namespace BlasterPlus
                 m_suggestValues.Image = global::BlasterPlus.Properties.Resources.popin;
                 m_choiceList.Visible = true;
             }
-            // p1 and p2 are computed but unused; the list is placed directly below the button
-            // instead.
-            Point p1 = m_selectedItem.PointToScreen(new Point(m_selectedItem.Parent.Left, m_selectedItem.Parent.Top));
-            Point p2 = m_selectedItem.FindForm().PointToClient(p1);
             if( ! m_selectedItem.FindForm().Controls.Contains(m_choiceList))
             {
                 m_selectedItem.FindForm().Controls.Add(m_choiceList);
@@ -403,11 +399,11 @@ namespace BlasterPlus
                     }
                     if (m_entryType == EntryType.HexaDecimal)
                     {
-                        this.Text = value.ToString("X" + m_length.ToString()); ;
+                        this.Text = value.ToString("X" + m_length.ToString());
                     }
                     if (m_entryType == EntryType.BCD)
                     {
-                        this.Text = value.ToString("X" + m_length.ToString()); ;
+                        this.Text = value.ToString("X" + m_length.ToString());
                     }
                 }
                 

@@ -68,9 +68,9 @@ namespace BlasterPlus
 
         private void textBox_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
-            // Key values 48 and 49 are the main-row 0 and 1 keys; all other keys, including
-            // navigation and Backspace, are suppressed.
-            if ((e.KeyValue == 48) || (e.KeyValue == 49))
+            // Only the main-row 0 and 1 keys pass; all other keys, including navigation and
+            // Backspace, are suppressed.
+            if ((e.KeyValue == (int)System.Windows.Forms.Keys.D0) || (e.KeyValue == (int)System.Windows.Forms.Keys.D1))
             {
                 e.SuppressKeyPress = false;
                 return;
