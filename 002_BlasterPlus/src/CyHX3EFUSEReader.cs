@@ -205,8 +205,7 @@ namespace BlasterPlus
             {
                 try
                 {
-                    CyEFUSESetting CyEfuse_setting = new CyEFUSESetting(settings.First());
-                    return CyEfuse_setting;
+                    return new CyEFUSESetting(settings.First());
                 }
                 catch (Exception)
                 {
@@ -302,11 +301,11 @@ namespace BlasterPlus
                 {
                     // Bits 1:0 of fuse 14 give the low bits, and bit 3 adds 0x10; e.g. 0x0A gives
                     // 0x5012.
-                    int pid = (int)(m_efuseData[14] & 0x3);
+                    int did = (int)(m_efuseData[14] & 0x3);
                     if ((m_efuseData[14] & 0x08) != 0)
-                        pid = pid | 0x10;
-                    pid += 0x5000;
-                    return pid;
+                        did = did | 0x10;
+                    did += 0x5000;
+                    return did;
                 }
                 return 0x5000;
             }

@@ -146,7 +146,7 @@ namespace BlasterPlus
             // the write size.
             if (writePageSize < readPageSize)
             {
-                readPageSize = (int)writePageSize;
+                readPageSize = writePageSize;
             }
             byte[] I2CWriteData = new byte[writePageSize];
             byte[] I2CReadData = new byte[readPageSize];
@@ -302,7 +302,7 @@ namespace BlasterPlus
             return FAIL;
         }
 
-        internal int GetPackageInfo(ref byte[] packageinfo, ushort p)
+        internal int GetPackageInfo(ref byte[] packageinfo, ushort i2cConfiguration)
         {
             int length = packageinfo.Length;
             if (SendVendorCommand(false, VND_CMD_MMIO_ACCESS, 0x18, 0x4003, ref length, ref packageinfo))
@@ -351,10 +351,10 @@ namespace BlasterPlus
 
         public int GetHubLevel(ref int hubLevels)
         {
-            int tierCounts = 4;
+            int length = 4;
             byte[] data = new byte[4];
             // When the request fails the result is FAIL and hubLevels keeps its incoming value.
-            if (SendVendorCommand(false, VND_CMD_MMIO_ACCESS, 0x8088, 0x4001, ref tierCounts, ref data))
+            if (SendVendorCommand(false, VND_CMD_MMIO_ACCESS, 0x8088, 0x4001, ref length, ref data))
             {
                 hubLevels = data[0];
                 return SUCCESS;
@@ -453,7 +453,7 @@ namespace BlasterPlus
             long binSize = b0length + configSize + 16;
             byte[] binImage = new byte[binSize];
 
-            // Copy B0 except the cheksum value.
+            // Copy B0 except the checksum value.
             int index;
             // The last 12 bytes of a B0 file are a trailer of three 32-bit words: checksum low,
             // checksum high, and checksum address. These are taken out here and placed again after
@@ -525,7 +525,7 @@ namespace BlasterPlus
 
             // The checksum starts from the B0 trailer's third word and adds each 32-bit word of
             // the config section, wrapping on overflow.
-            UInt32 checksum = (UInt32)(cs_addr);
+            UInt32 checksum = cs_addr;
             for (index = 0; index < (configSize + 3) / 4 * 4; index += 4)
             {
                 checksum += BitConverter.ToUInt32(d4image, 5 + index);
