@@ -10,12 +10,12 @@ namespace BlasterPlus
     public class CyFirmwareFile
     {
         /// <summary>
-        /// Binary file lenght representing maximum size of firmware image.
+        /// Binary file length representing maximum size of firmware image.
         /// </summary>
         private const int MEM_SIZE = 512 * 1024;
 
         /// <summary>
-        /// Not referenced by any shown member of this class.
+        /// Not referenced by any member of this class.
         /// </summary>
         private const int ROM_LEN = 8 * 1024;
 
@@ -188,8 +188,7 @@ namespace BlasterPlus
                         // Each record header is a 32-bit word count followed by a 32-bit mode or
                         // address, both little-endian.
                         len = sr.ReadInt32();
-                        UInt32 mode32 = (uint)sr.ReadInt32();
-                        mode = (int)mode32;
+                        mode = sr.ReadInt32();
                         // Each section takes two slots, so SIGNATURE_SIZE of 12 leaves room for
                         // five entries; a sixth header goes past the array and ends in the catch
                         // block, returning 0.
@@ -211,7 +210,7 @@ namespace BlasterPlus
                             // Reads the version from byte 32 of the section loaded at this mode
                             // value; a section shorter than 33 bytes throws and ends in the catch
                             // block.
-                            m_version = (int) data[32];
+                            m_version = data[32];
                         }
 
                         for (j = 0; j < len; j += 4)
@@ -390,7 +389,7 @@ namespace BlasterPlus
                     }
 
                     // End of processing group
-                    if (recType == 05)
+                    if (recType == 5)
                     {
                         // The record's four data bytes are the 32-bit start address.
                         if (row + 2 >= SIGNATURE_SIZE || lineStr.Length < 17)
@@ -522,7 +521,7 @@ namespace BlasterPlus
                 {
                     // A config section is detected by the start address value of any slot,
                     // including length and count slots.
-                    if (m_info[i] == 0x20003C00)
+                    if (m_info[i] == CyHX3Lib.FW_CONFIG_SECTION)
                     {
                         return true;
                     }
