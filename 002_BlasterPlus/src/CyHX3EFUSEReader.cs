@@ -20,7 +20,7 @@ namespace BlasterPlus
         private const uint cGCTL_WR_ADDRESS_POS   =    23;
         private const uint cGCTL_WR_ADDRESS_BYTE_POS   =  26;
         private const uint cGCTL_WR_PROGRAM_POS   =    19;
-        private const uint cGCTL_WR_PROGRAM       =     (1<<19);
+        private const uint cGCTL_WR_PROGRAM       =     (1<<(int)cGCTL_WR_PROGRAM_POS);
         private const uint cGCTL_PGM_PULSE_WIDTH_OVERRIDE    =   (0x600);
 
         private const uint cGCTL_ENABLE         =     (0x80000000);
@@ -69,17 +69,17 @@ namespace BlasterPlus
         {
             // Sets the enable bit, the fuse address in bits 16 and up, and the read-start bit;
             // e.g. address 3 gives 0x80030100.
-            return (cGCTL_ENABLE | (i << 16) | cGCTL_RD_START);
+            return (cGCTL_ENABLE | (i << (int)cGCTL_RD_ADDRESS_POS) | cGCTL_RD_START);
         }
         
         private uint mEFUSE_RD_VLD(uint i)
         {
-            return (cGCTL_ENABLE | (i << 16) | cGCTL_RD_VALID);
+            return (cGCTL_ENABLE | (i << (int)cGCTL_RD_ADDRESS_POS) | cGCTL_RD_VALID);
         }
 
         private uint mEFUSE_WR_ADD(uint i)
         {
-            return (cGCTL_ENABLE | (i << 23) | cGCTL_WR_PROGRAM |
+            return (cGCTL_ENABLE | (i << (int)cGCTL_WR_ADDRESS_POS) | cGCTL_WR_PROGRAM |
                     0x511);
         }
 
